@@ -289,8 +289,8 @@ namespace FileOnService
                 Thread t = new Thread(new ParameterizedThreadStart(Forms.Do));
                 Vars.UserThreadList.Add(t);
                 t.IsBackground = true;
-                t.Start(tableNumWrong);
                 tableNumWrong.myThread = t;
+                t.Start(tableNumWrong);
 
             });
         }

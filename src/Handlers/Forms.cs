@@ -375,14 +375,14 @@ namespace FileOnService.Handlers
                 List<string> diretoryLocal1 = Directory.GetDirectories(diretoryName).ToList(); //本地的文件夹
                 foreach (var kv in diretoryToTableDic)
                 {     
-                    string  diretoryLocalMatch = diretoryLocal1.FirstOrDefault(x => x.Substring(x.LastIndexOf(@"\") + 1) == kv.Key);
+                    string  diretoryLocalMatch = diretoryLocal1.FirstOrDefault(x => Path.GetFileName(x) == kv.Key);
                     if (!string.IsNullOrEmpty(diretoryLocalMatch))
                     {
                         string diretoryInsertRoot = kv.Value;
                         List<string> diretoryLocal2 = Directory.GetDirectories(diretoryLocalMatch).ToList(); //本文件夹下的文件夹                   
                         foreach (string d in diretoryLocal2)
                         {
-                            var _currentDiretroyName = d.Split('\\').Last();
+                            var _currentDiretroyName = Path.GetFileName(d);
                             // Only subfolders matching the date pattern map to a table; its "date"
                             // group becomes the table suffix, and the table must already be in
                             // Vars.tableList.
@@ -551,9 +551,8 @@ namespace FileOnService.Handlers
                                 // file up again. Files never matched to a record stay in the
                                 // dictionary until MoveWrongFile moves them.
                                 if (mix != null && Vars.filenameDic.Keys.Contains(mix.full_name)) Vars.filenameDic.Remove(mix.full_name);
-                                // hasDongNum is read but never incremented here, so every callback
-                                // reports the same value plus one.
-                                var hasDone = Vars.hasDongNum + 1;
+                                // hasDongNum counts the records done by all table threads.
+                                var hasDone = Interlocked.Increment(ref Vars.hasDongNum);
                                 ShowHasDoneCallback?.Invoke(hasDone);
                             });
                             if (Idfile_md5ErrorList.Count > 0)
@@ -606,9 +605,7 @@ namespace FileOnService.Handlers
         }
         private static void MoveWrongFile(string pathWrongDiretory, List<string> allfileFullList, StringBuilder errorSb, List<Mixture> mixList, List<string> file_md5ExistList)
         {
-            // Unmatched files are only moved when at least one duplicate hash exists in the batch,
-            // because the early return also requires file_md5ExistList to be non-empty.
-            if (mixList == null || file_md5ExistList == null || mixList.Count == 0 || file_md5ExistList.Count == 0) return;
+            if (mixList == null || file_md5ExistList == null || mixList.Count == 0) return;
             // Table names look like rec_cb_<area>_<yyMM>; index 3 is the area part used to name
             // the error folders.
             if (mixList[0].table?.Split('_').Length < 4) return;
