@@ -723,7 +723,8 @@ namespace FileOnService.Handlers
             {
                 try
                 {
-                    var _diretory = Path.GetDirectoryName(mix.remote_path);
+                    // GetFullPath first: under Mono, GetDirectoryName of a \\server\share path mixes separators.
+                    var _diretory = Path.GetDirectoryName(Path.GetFullPath(mix.remote_path));
                     if (!Directory.Exists(_diretory)) Directory.CreateDirectory(_diretory);//文件夹不存在，则创建文件夹
                     // An existing target is deleted first because File.Move throws if the
                     // destination exists.
