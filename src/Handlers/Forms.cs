@@ -38,14 +38,14 @@ namespace FileOnService.Handlers
         public static string GetResult(string url)
         {
             string str = string.Empty;
-            Uri httpUrl = new Uri(url);
-            var req = WebRequest.Create(httpUrl) as HttpWebRequest;
             // Timeout is in milliseconds (12 s). Any failure yields an empty string, never an
             // exception.
-            req.Timeout = 12000;
-            req.Method = "get";
             try
             {
+                Uri httpUrl = new Uri(url);
+                var req = WebRequest.Create(httpUrl) as HttpWebRequest;
+                req.Timeout = 12000;
+                req.Method = "get";
                 HttpWebResponse resptext = req.GetResponse() as HttpWebResponse;
                 Stream streamCt = resptext.GetResponseStream();
                 StreamReader streamReader = new StreamReader(streamCt, System.Text.Encoding.UTF8);

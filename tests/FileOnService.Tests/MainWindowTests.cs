@@ -70,6 +70,19 @@ namespace FileOnService.Tests
         }
 
         [Fact]
+        public void StartWithNeitherAddressAnsweringOpensWithNoTables()
+        {
+            Stand.Serve(data);
+            Vars.inUrl = Vars.outUrl = "http://127.0.0.2";
+            Vars.baseUrl = string.Empty;
+            var form = Start("pw-zhangsan");
+            Assert.Equal("内外网不能用", Stand.Field<ToolStripStatusLabel>(form, "tsslInOut").Text);
+            Assert.Equal("zh", Stand.Field<ToolStripStatusLabel>(form, "tsslUser").Text);
+            Assert.Empty(Vars.tableList);
+            form.Dispose();
+        }
+
+        [Fact]
         public void FailedLoginLeavesRunDisabled()
         {
             Stand.Serve(data);
