@@ -252,7 +252,7 @@ namespace FileOnService
             });
             // A repeated folder name aborts the run before any thread starts, so no table is half
             // processed.
-            if (hasSameDire) { MessageBox.Show(label1.Text + "有重复的文件名");return; }
+            if (hasSameDire) { Invoke(new Action(() => MessageBox.Show(label1.Text + "有重复的文件名")));return; }
             
             /* 各个表的文件，和总的表文件以及wrong累积数量等信息 */
             List<TableFiles> tableFIles = new List<TableFiles>();
@@ -268,7 +268,7 @@ namespace FileOnService
 
             // On a scan error the button is re-enabled, but the timer keeps running and the next
             // tick tries again.
-            if (!string.IsNullOrEmpty(erro)) { MessageBox.Show(erro); button1.Enabled = true; return; }
+            if (!string.IsNullOrEmpty(erro)) { Invoke(new Action(() => MessageBox.Show(erro))); button1.Enabled = true; return; }
 
             Forms.ShowErrorCallback = ShowError();
             Forms.ShowDoingCallback = ShowDoing();

@@ -83,6 +83,30 @@ namespace FileOnService.Tests
         }
 
         [Fact]
+        public void RunOnMissingFolderShowsMessageOnFormThreadAndEnablesRunAgain()
+        {
+            Stand.Serve(data);
+            var form = Start("pw-zhangsan");
+            Stand.Field<TextBox>(form, "tbSelectFolder").Text = Path.Combine(Stand.TempDir(), "missing");
+            // The first two ticks of the 1 ms timer may both run, so every message box is closed.
+            var boxesOnOtherThread = new System.Collections.Generic.List<bool>();
+            var closer = new Timer { Interval = 50 };
+            closer.Tick += (s, e) => Application.OpenForms.OfType<Form>().Where(f => f.Visible && f != form).ToList()
+                .ForEach(box => { boxesOnOtherThread.Add(box.InvokeRequired); box.Close(); });
+            closer.Start();
+            Stand.Call(form, "button1_Click", null, null);
+            var button = Stand.Field<Button>(form, "button1");
+            for (int i = 0; i < 500 && !button.Enabled; i++) { Application.DoEvents(); System.Threading.Thread.Sleep(10); }
+            Vars.time.Stop();
+            for (int i = 0; i < 30; i++) { Application.DoEvents(); System.Threading.Thread.Sleep(10); }
+            closer.Stop();
+            Assert.NotEmpty(boxesOnOtherThread);
+            Assert.DoesNotContain(true, boxesOnOtherThread);
+            Assert.True(button.Enabled);
+            form.Dispose();
+        }
+
+        [Fact]
         public void FailedLoginLeavesRunDisabled()
         {
             Stand.Serve(data);
