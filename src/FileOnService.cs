@@ -741,8 +741,9 @@ namespace FileOnService
             string result = Forms.PostResult(loginJson, url);
             User u = Forms.JsonToSingleT<User>(result);
             if (!LoginStatus(u)) label3.Text = "登录不成功， 请联系管理员";
-            // Vars.endsave must already exist here; the remembered name and password are cleared
-            // when the box is unchecked, even after a failed login.
+            // An unreadable endsave.txt leaves Vars.endsave null; the remembered name and password
+            // are cleared when the box is unchecked, even after a failed login.
+            if (Vars.endsave == null) Vars.endsave = new EndSave();
             if (checkBox1.Checked)
             {
                 Vars.endsave.name = name;

@@ -46,6 +46,10 @@ namespace FileOnService.Tests
         public void PasswordLoginAcceptsUserAndRemembersHim()
         {
             Stand.Serve(Data());
+            // An endsave.txt that does not parse leaves no saved settings.
+            System.Environment.CurrentDirectory = Stand.TempDir();
+            System.IO.File.WriteAllText(Vars.endSavePath, "");
+            Stand.Call(new FileOnService.Form1(), "InitEndsave");
             Vars.user = null;
             var login = SignIn("zhangsan", "pw-zhangsan", true, out string shown);
             Assert.Equal(DialogResult.OK, login.DialogResult);
