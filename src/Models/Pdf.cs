@@ -71,8 +71,9 @@ namespace FileOnService.Models
         {
             int result = -1;
             string str = GetAllContent();
-            // Counts space-separated tokens, so "a b  c" gives 3; empty text gives -1, not 0.
-            result = string.IsNullOrEmpty(str) ? -1 : str.Split(new string[] { " " }, StringSplitOptions.RemoveEmptyEntries).Length;
+            // Counts tokens between spaces and line breaks, so "a b\r\n c" gives 3; empty text gives
+            // -1, not 0.
+            result = string.IsNullOrEmpty(str) ? -1 : str.Split((char[])null, StringSplitOptions.RemoveEmptyEntries).Length;
             return result;
         }
         internal string GetAllContent()

@@ -12,8 +12,8 @@ namespace FileOnService.Tests
             string path = Stand.Pdf(Path.Combine(Stand.TempDir(), "a.pdf"), "one two three", "four five");
             var pdf = new Pdf(path);
             Assert.Equal(2, pdf.pageSum);
-            // Words are split at spaces only: the line break between the pages joins "three" and "four".
-            Assert.Equal(4, pdf.pdfWords);
+            // The line break between the pages separates "three" and "four".
+            Assert.Equal(5, pdf.pdfWords);
             Assert.Equal((int)new FileInfo(path).Length, pdf.pdfFileSize);
         }
 
