@@ -46,10 +46,12 @@ namespace FileOnService.Handlers
                 var req = WebRequest.Create(httpUrl) as HttpWebRequest;
                 req.Timeout = 12000;
                 req.Method = "get";
-                HttpWebResponse resptext = req.GetResponse() as HttpWebResponse;
-                Stream streamCt = resptext.GetResponseStream();
-                StreamReader streamReader = new StreamReader(streamCt, System.Text.Encoding.UTF8);
-                str = streamReader.ReadToEnd();
+                using (HttpWebResponse resptext = req.GetResponse() as HttpWebResponse)
+                {
+                    Stream streamCt = resptext.GetResponseStream();
+                    StreamReader streamReader = new StreamReader(streamCt, System.Text.Encoding.UTF8);
+                    str = streamReader.ReadToEnd();
+                }
             }
             catch { }
             return str;
