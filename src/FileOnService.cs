@@ -220,7 +220,8 @@ namespace FileOnService
         {
             if (Vars.user == null) { MessageBox.Show("未登录！");return; }
             if (string.IsNullOrEmpty(Vars.defaultRemoteIp)) { MessageBox.Show("请指定服务器！");return; }
-            // The button stays off after starting; a later click would add a second timer.
+            // The button stays off after starting; it comes back only after a scan error, and a click
+            // then replaces the timer.
             button1.Enabled = false;
             
           
@@ -322,7 +323,9 @@ namespace FileOnService
 
         private void SetTimer()
         {
+            Vars.time?.Dispose();
             Vars.time = new System.Timers.Timer(1);
+            Vars.time.AutoReset = false;
             Vars.time.Elapsed += Time_Elapsed;
             Vars.time.Start();
         }
@@ -330,8 +333,10 @@ namespace FileOnService
         private void Time_Elapsed(object sender, System.Timers.ElapsedEventArgs e)
         {
             // The first tick fires after 1 ms so a run starts at once; the interval then becomes
-            // 3,600,000 ms (1 h), and every later tick repeats the full scan.
+            // 3,600,000 ms (1 h), and every later tick repeats the full scan. Each tick starts the
+            // next one, so no second 1 ms tick runs a scan beside the first.
             if (Vars.time.Interval == 1) Vars.time.Interval = 1 * 3600 * 1000;
+            Vars.time.Start();
             DoWork2();
         }
 

@@ -88,20 +88,26 @@ namespace FileOnService.Tests
             Stand.Serve(data);
             var form = Start("pw-zhangsan");
             Stand.Field<TextBox>(form, "tbSelectFolder").Text = Path.Combine(Stand.TempDir(), "missing");
-            // The first two ticks of the 1 ms timer may both run, so every message box is closed.
             var boxesOnOtherThread = new System.Collections.Generic.List<bool>();
             var closer = new Timer { Interval = 50 };
-            closer.Tick += (s, e) => Application.OpenForms.OfType<Form>().Where(f => f.Visible && f != form).ToList()
+            closer.Tick += (s, e) => Application.OpenForms.OfType<Form>().Where(f => f.Visible && !(f is Form1)).ToList()
                 .ForEach(box => { boxesOnOtherThread.Add(box.InvokeRequired); box.Close(); });
             closer.Start();
-            Stand.Call(form, "button1_Click", null, null);
             var button = Stand.Field<Button>(form, "button1");
-            for (int i = 0; i < 500 && !button.Enabled; i++) { Application.DoEvents(); System.Threading.Thread.Sleep(10); }
+            var timers = new System.Collections.Generic.List<System.Timers.Timer>();
+            // Run, and once the message re-enables 执行, run again.
+            for (int run = 0; run < 2; run++)
+            {
+                Stand.Call(form, "button1_Click", null, null);
+                timers.Add(Vars.time);
+                for (int i = 0; i < 500 && !button.Enabled; i++) { Application.DoEvents(); System.Threading.Thread.Sleep(10); }
+                for (int i = 0; i < 30; i++) { Application.DoEvents(); System.Threading.Thread.Sleep(10); }
+            }
             Vars.time.Stop();
-            for (int i = 0; i < 30; i++) { Application.DoEvents(); System.Threading.Thread.Sleep(10); }
             closer.Stop();
-            Assert.NotEmpty(boxesOnOtherThread);
-            Assert.DoesNotContain(true, boxesOnOtherThread);
+            // One message a run, and the second run's timer replaces the first.
+            Assert.Equal(new[] { false, false }, boxesOnOtherThread);
+            Assert.False(timers[0].Enabled);
             Assert.True(button.Enabled);
             form.Dispose();
         }
