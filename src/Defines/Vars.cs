@@ -74,8 +74,7 @@ namespace FileOnService.Defines
 
         public static System.Timers.Timer time = null;
         /// <summary>
-        /// Shared static state with no locking; threads in UserThreadList that touch it have to
-        /// coordinate themselves.
+        /// Shared by the scan and the threads in UserThreadList; each use locks it.
         /// </summary>
         public static Dictionary<string, string> filenameDic = new Dictionary<string, string>();
 

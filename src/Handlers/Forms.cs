@@ -302,6 +302,7 @@ namespace FileOnService.Handlers
                     {
                         // filenameDic is shared across scans and threads; a path already queued is
                         // skipped so two workers never process the same file.
+                        lock (Vars.filenameDic)
                         if (!Vars.filenameDic.ContainsKey(itemF)) //同一个线程会重复循环
                         {
                             _FilenameListAll.Add(itemF);
@@ -551,8 +552,10 @@ namespace FileOnService.Handlers
                                 }
                                 // Releases the path from filenameDic so a later scan can pick the
                                 // file up again. Files never matched to a record stay in the
-                                // dictionary until MoveWrongFile moves them.
-                                if (mix != null && Vars.filenameDic.Keys.Contains(mix.full_name)) Vars.filenameDic.Remove(mix.full_name);
+                                // dictionary until MoveWrongFile moves them; a record matched to no
+                                // file has a null full_name and no entry.
+                                lock (Vars.filenameDic)
+                                if (mix != null && mix.full_name != null && Vars.filenameDic.Keys.Contains(mix.full_name)) Vars.filenameDic.Remove(mix.full_name);
                                 // hasDongNum counts the records done by all table threads.
                                 var hasDone = Interlocked.Increment(ref Vars.hasDongNum);
                                 ShowHasDoneCallback?.Invoke(hasDone);
@@ -599,6 +602,7 @@ namespace FileOnService.Handlers
                 // On an unexpected failure every path of this table is taken out of filenameDic,
                 // so the next scan retries them all.
                 if (AllArr.tf != null && AllArr.tf.files != null) {
+                    lock (Vars.filenameDic)
                     AllArr.tf.files.ForEach(x => {
                         if (Vars.filenameDic.Keys.Contains(x)) Vars.filenameDic.Remove(x);
                     });

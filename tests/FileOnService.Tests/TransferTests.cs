@@ -13,10 +13,10 @@ namespace FileOnService.Tests
 {
     public class TransferTests
     {
-        static object Row(int id, string name, string md5) => new
+        static object Row(int id, string name, string md5, long size = 0) => new
         {
             id,
-            source_json = new { file_name = name, file_md5 = md5, file_size = 0, remote_path = "" },
+            source_json = new { file_name = name, file_md5 = md5, file_size = size, remote_path = "" },
             evaluation_json = new { pages = 0, words = 0 },
             process_json = new { dl_status = 1, cb_time = "2024-12-10T10:30:00" },
         };
@@ -29,9 +29,10 @@ namespace FileOnService.Tests
             string dup = Stand.Pdf(Path.Combine(folder, "dup.pdf"), "a duplicate");
             string changed = Stand.Pdf(Path.Combine(folder, "changed.pdf"), "changed");
             Stand.Pdf(Path.Combine(folder, "stray.pdf"), "no record");
-            // A second table whose batch has no duplicate.
+            // A second table whose batch has no duplicate, and whose big.pdf has a record too large to read.
             Stand.Pdf(Path.Combine(dire, "lisi", "022412seekerfiles", "other.pdf"), "other");
             Stand.Pdf(Path.Combine(dire, "lisi", "022412seekerfiles", "stray2.pdf"), "no record either");
+            Stand.Pdf(Path.Combine(dire, "lisi", "022412seekerfiles", "big.pdf"), "big");
             string dupMd5 = Forms.GetFileMD5(dup);
             var server = Stand.Serve(new
             {
@@ -39,7 +40,7 @@ namespace FileOnService.Tests
                 tables = new Dictionary<string, object[]>
                 {
                     ["rec_cb_zs_2412"] = new[] { Row(1, "good.pdf", Forms.GetFileMD5(good)), Row(2, "dup.pdf", dupMd5), Row(3, "changed.pdf", "0123") },
-                    ["rec_cb_ls_2412"] = new[] { Row(4, "other.pdf", "0123") },
+                    ["rec_cb_ls_2412"] = new[] { Row(4, "other.pdf", "0123"), Row(5, "big.pdf", "0123", 3000000000) },
                 },
                 md5 = new[] { dupMd5 },
             });
@@ -86,7 +87,7 @@ namespace FileOnService.Tests
             Assert.True(File.Exists(Path.Combine(dire, "lswrong", "2412outwrong", "stray2.pdf")));
 
             Assert.Empty(Directory.GetFiles(folder));
-            Assert.Equal(4, done);
+            Assert.Equal(5, done);
             Assert.Contains("(结束)", log.ToString());
         }
 
