@@ -288,7 +288,7 @@ namespace FileOnService
                 tableNumWrong.pathWrongDiretory = dire + "\\" + n[2] + "wrong";
                 /*多线程*/
                 Thread t = new Thread(new ParameterizedThreadStart(Forms.Do));
-                Vars.UserThreadList.Add(t);
+                lock (Vars.UserThreadList) Vars.UserThreadList.Add(t);
                 t.IsBackground = true;
                 tableNumWrong.myThread = t;
                 t.Start(tableNumWrong);
@@ -300,7 +300,7 @@ namespace FileOnService
         {
             return new Action<string>(x =>
             {
-                tbContent.Text = tbContent.Text + x + "\r\n";
+                lock (tbContent) tbContent.Text = tbContent.Text + x + "\r\n";
             });
         }
 

@@ -592,9 +592,12 @@ namespace FileOnService.Handlers
                 });
                 // The finish message is shown only by the last worker thread to remove itself from
                 // UserThreadList.
+                lock (Vars.UserThreadList)
+                {
                 if (Vars.UserThreadList.Contains(myThread)) Vars.UserThreadList.Remove(myThread);
                 if (Vars.UserThreadList.Count == 0)
                   ShowErrorCallback?.Invoke(string.Format("{0}(结束)：此次操作已完成\r\n\r\n", DateTime.Now.ToString("MM-dd HH:mm:ss")));
+                }
             }
             catch (Exception ex)
             {
@@ -703,7 +706,7 @@ namespace FileOnService.Handlers
                                 error = err.Trim();
                         }
                     }
-                    catch (Exception) { pdf?.Dispose(); }
+                    catch (Exception ex) { pdf?.Dispose(); error = "SetPdf:" + ex.Message; }
                 }
                 else
                 {
