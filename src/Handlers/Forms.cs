@@ -223,10 +223,9 @@ namespace FileOnService.Handlers
             int j = perInt;
             for (int i = 0; i < tList.Count; i = i + perInt)
             {
-                List<T> listRr = new List<T>();
                 // Take(j).Skip(i) yields elements i to j-1; e.g. 10 items with perInt 4 give
                 // [0-3], [4-7], [8-9]. A perInt of 0 or less never advances i and loops forever.
-                listRr = tList.Take(j).Skip(i).ToList();
+                List<T> listRr = tList.Take(j).Skip(i).ToList();
                 j = j + perInt;
                 listRrs.Add(listRr);
             }
@@ -395,8 +394,7 @@ namespace FileOnService.Handlers
                                 var tableName = $@"rec_cb_{diretoryInsertRoot}_{_date}";
                                 if (Vars.tableList.Contains(tableName))
                                 {
-                                    List<string> filesNameAll = new List<string>();
-                                    filesNameAll = GetFile(d);
+                                    List<string> filesNameAll = GetFile(d);
                                     TableFiles tf = new TableFiles()
                                     {
                                         table = tableName,
@@ -512,7 +510,7 @@ namespace FileOnService.Handlers
                                                     // second pass never overwrites them.
                                                     SetPdf(mix, new List<string> { "pages", "words", "file_size" }, out setPdfError);
                                                     if (!string.IsNullOrEmpty(setPdfError.Trim()))
-                                                        errorSb.AppendLine(setPdfError.ToString());
+                                                        errorSb.AppendLine(setPdfError);
 
                                                     StringBuilder update16Error = new StringBuilder();
                                                     // dl_status 16 is set last, after the move, hash
@@ -713,8 +711,7 @@ namespace FileOnService.Handlers
                     error = $"文件{mix.full_name}不存在，无法设置words pages file_size";
                 }
             }
-            bool i = isTrue;
-            return i;
+            return isTrue;
         }
 
         private static bool MoveFile(Mixture mix, string remoteRootPath, out string moveError)

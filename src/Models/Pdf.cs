@@ -36,9 +36,8 @@ namespace FileOnService.Models
                     // True only once the reader has opened the file; it is never reset afterwards.
                     isPdfInUse = true;
                 }
-                catch (Exception ex)
+                catch (Exception)
                 {
-                    string msg = ex.Message;
                     if (pr != null) { pr.Close(); pr.Dispose(); }
                     return;
                 }
@@ -63,18 +62,14 @@ namespace FileOnService.Models
         }
         internal int GetPages()
         {
-            int pageSum = -1;
-            pageSum = pr.NumberOfPages;
-            return pageSum;
+            return pr.NumberOfPages;
         }
         internal int GetPdfWordsLength()
         {
-            int result = -1;
             string str = GetAllContent();
             // Counts tokens between spaces and line breaks, so "a b\r\n c" gives 3; empty text gives
             // -1, not 0.
-            result = string.IsNullOrEmpty(str) ? -1 : str.Split((char[])null, StringSplitOptions.RemoveEmptyEntries).Length;
-            return result;
+            return string.IsNullOrEmpty(str) ? -1 : str.Split((char[])null, StringSplitOptions.RemoveEmptyEntries).Length;
         }
         internal string GetAllContent()
         {
