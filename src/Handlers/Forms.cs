@@ -500,7 +500,7 @@ namespace FileOnService.Handlers
                                                     // The update endpoint answers "[]" on success, so
                                                     // every UpdateField call here passes "[]" as
                                                     // trueStr.
-                                                    UpdateField("remote_path", mix.remote_path, mix.id, mix.table, Vars.fieldsList, Vars.baseUrl + Vars.updateUrl, "[]", ref sbFmd5);
+                                                    UpdateField(Vars.remote_pathStr, mix.remote_path, mix.id, mix.table, Vars.fieldsList, Vars.baseUrl + Vars.updateUrl, "[]", ref sbFmd5);
                                                     if (!string.IsNullOrEmpty(sbFmd5.ToString()))
                                                         errorSb.AppendLine(sbFmd5.ToString());
                                                     //获取顿数、总字数、pdf文件大小
@@ -508,7 +508,7 @@ namespace FileOnService.Handlers
                                                     // SetPdf writes the counts only when pages, words
                                                     // and file_size are all still 0 in the record, so a
                                                     // second pass never overwrites them.
-                                                    SetPdf(mix, new List<string> { "pages", "words", "file_size" }, out setPdfError);
+                                                    SetPdf(mix, new List<string> { Vars.pagesStr, Vars.wordsStr, Vars.file_sizeStr }, out setPdfError);
                                                     if (!string.IsNullOrEmpty(setPdfError.Trim()))
                                                         errorSb.AppendLine(setPdfError);
 
@@ -516,7 +516,7 @@ namespace FileOnService.Handlers
                                                     // dl_status 16 is set last, after the move, hash
                                                     // insert and counts, whether or not those steps
                                                     // reported errors.
-                                                    UpdateField("dl_status", 16, mix.id, mix.table, Vars.fieldsList, Vars.baseUrl + Vars.updateUrl, "[]", ref update16Error);
+                                                    UpdateField(Vars.dl_statusStr, 16, mix.id, mix.table, Vars.fieldsList, Vars.baseUrl + Vars.updateUrl, "[]", ref update16Error);
                                                     if (!string.IsNullOrEmpty(update16Error.ToString().Trim()))
                                                         errorSb.AppendLine(update16Error.ToString());
                                                 }
@@ -560,7 +560,7 @@ namespace FileOnService.Handlers
                             });
                             if (Idfile_md5ErrorList.Count > 0)
                             {                            
-                                var up= GetUpdateFieldInstance(currentTableName, Idfile_md5ErrorList, "dl_status", 0);
+                                var up= GetUpdateFieldInstance(currentTableName, Idfile_md5ErrorList, Vars.dl_statusStr, 0);
                                  var isUpdateDone= IsUpdateDone(up, "[]", Vars.baseUrl + Vars.updateUrl);
                                 errorSb.AppendLine(DoDl_status0Error(Idfile_md5ErrorList, mixList, pathWrongDiretory,isUpdateDone));
                             }
@@ -648,7 +648,7 @@ namespace FileOnService.Handlers
                         var strKj = new StringBuilder();
                         var mixMove=mixList.FirstOrDefault(x=>x.full_name==m);
                         if (mixMove != null)
-                            UpdateField("dl_status", 9, mixMove.id, mixMove.table, Vars.fieldsList, Vars.baseUrl + Vars.updateUrl, "[]", ref strKj);
+                            UpdateField(Vars.dl_statusStr, 9, mixMove.id, mixMove.table, Vars.fieldsList, Vars.baseUrl + Vars.updateUrl, "[]", ref strKj);
                         if (!string.IsNullOrEmpty(strKj.ToString()))
                             errorSb.AppendLine($"文件{m}的dl_status=9修改失败");
                     }
@@ -680,13 +680,13 @@ namespace FileOnService.Handlers
                                 int p = -1;
                                 switch (x)
                                 {
-                                    case "pages":
+                                    case Vars.pagesStr:
                                         p = pdf.pageSum;
                                         break;
-                                    case "words":
+                                    case Vars.wordsStr:
                                         p = pdf.pdfWords;
                                         break;
-                                    case "file_size":
+                                    case Vars.file_sizeStr:
                                         p = pdf.pdfFileSize;
                                         break;
                                 }
